@@ -1,0 +1,412 @@
+// Stand-in for NetOffice's ExcelApi (NetOffice.ExcelApi, NetOffice.ExcelApi.Enums) and for Microsoft Excel
+// behind it: no package registry here serves NetOffice, and these machines cannot run Excel. It holds only
+// the members that src/Excel/MicrosoftExcel.cs calls, written from those calls. Cells are held in memory, a
+// grid a sheet; workbooks are read and written through NPOI. On Windows with Excel, the library references
+// NetOffice's Excel package instead of this project.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using NetOffice.ExcelApi.Enums;
+using NPOI.SS.UserModel;
+using NPOI.HSSF.UserModel;
+using NPOI.XSSF.UserModel;
+
+namespace NetOffice.ExcelApi.Enums
+{
+    public enum XlFileFormat { xlWorkbookNormal, xlOpenXMLWorkbook, xlCSV, xlXMLSpreadsheet, xlHtml }
+    public enum XlHAlign { xlHAlignRight }
+    public enum XlSaveAsAccessMode { xlNoChange }
+}
+
+namespace NetOffice.ExcelApi
+{
+    public class Application : IDisposable
+    {
+        public string Value { get { return "Microsoft Excel"; } }
+        public string Version { get { return "16.0"; } }
+        public bool DisplayAlerts { get; set; }
+        public bool Visible { get; set; }
+        public Workbooks Workbooks { get; } = new Workbooks();
+        public void Quit() { }
+        public void Dispose() { }
+    }
+
+    public class Workbooks
+    {
+        /// <summary>Reads .xls or .xlsx, told apart by content.</summary>
+        public Workbook Open(string fileName, object updateLinks = null, object readOnly = null)
+        {
+            using (var stream = File.OpenRead(fileName))
+                return new Workbook(fileName, WorkbookFactory.Create(stream));
+        }
+
+        public Workbook Add()
+        {
+            var workbook = new Workbook(null, null);
+            workbook.Worksheets.Add();
+            return workbook;
+        }
+    }
+
+    public class Workbook : IDisposable
+    {
+        readonly string fullName;
+        readonly bool isXlsx;
+
+        internal Workbook(string fullName, IWorkbook read)
+        {
+            this.fullName = fullName;
+            isXlsx = read is XSSFWorkbook;
+            for (int i = 0; read != null && i < read.NumberOfSheets; i++)
+                ((Worksheet)Worksheets.Add()).Read(read.GetSheetAt(i));
+        }
+
+        public Sheets Worksheets { get; } = new Sheets();
+        public bool DoNotPromptForConvert { get; set; }
+        public bool CheckCompatibility { get; set; }
+
+        public void Save()
+        {
+            Write(fullName, isXlsx ? XlFileFormat.xlOpenXMLWorkbook : XlFileFormat.xlWorkbookNormal);
+        }
+
+        public void SaveAs(string fileName, XlFileFormat fileFormat, object password, object writeResPassword,
+            object readOnlyRecommended, object createBackup, XlSaveAsAccessMode accessMode)
+        {
+            Write(fileName, fileFormat);
+        }
+
+        void Write(string fileName, XlFileFormat fileFormat)
+        {
+            if (fileFormat == XlFileFormat.xlCSV)
+            {
+                File.WriteAllLines(fileName, Worksheets.List[0].CsvLines(), Encoding.Default);
+                return;
+            }
+            IWorkbook book;
+            if (fileFormat == XlFileFormat.xlOpenXMLWorkbook) book = new XSSFWorkbook();
+            else if (fileFormat == XlFileFormat.xlWorkbookNormal) book = new HSSFWorkbook();
+            else throw new NotSupportedException(fileFormat + " is not supported by this stand-in for Excel.");
+            foreach (var sheet in Worksheets.List)
+                sheet.Write(book);
+            using (var stream = File.Create(fileName))
+                book.Write(stream);
+        }
+
+        public void Close(object saveChanges = null) { }
+        public void Dispose() { }
+    }
+
+    public class Sheets
+    {
+        internal readonly List<Worksheet> List = new List<Worksheet>();
+
+        public int Count { get { return List.Count; } }
+
+        /// <summary>1-based, as in Excel.</summary>
+        public object this[object index] { get { return List[Convert.ToInt32(index) - 1]; } }
+
+        public object Add()
+        {
+            var sheet = new Worksheet { Name = "Sheet" + (List.Count + 1) };
+            List.Add(sheet);
+            return sheet;
+        }
+    }
+
+    public class Worksheet : IDisposable
+    {
+        internal const int MaxRows = 1048576, MaxColumns = 16384;
+        // Excel's error values are 0x800A07D0 plus the error code that NPOI keeps.
+        const int ErrorBase = unchecked((int)0x800A07D0);
+
+        /// <summary>Non-empty cells by 1-based (row, column): double, string, bool, DateTime, or int for an error.</summary>
+        Dictionary<(int, int), object> cells = new Dictionary<(int, int), object>();
+        readonly Dictionary<int, double> columnWidths = new Dictionary<int, double>();
+
+        public string Name { get; set; }
+
+        public Range Cells { get { return new Range(this, 1, 1, MaxRows, MaxColumns, RangeKind.Cells); } }
+        public Range Rows { get { return new Range(this, 1, 1, MaxRows, MaxColumns, RangeKind.Rows); } }
+        public Range Columns { get { return new Range(this, 1, 1, MaxRows, MaxColumns, RangeKind.Columns); } }
+
+        /// <summary>The bounding box of the non-empty cells, A1 on an empty sheet.</summary>
+        public Range UsedRange
+        {
+            get
+            {
+                if (cells.Count == 0) return new Range(this, 1, 1, 1, 1, RangeKind.Cells);
+                return new Range(this, cells.Keys.Min(k => k.Item1), cells.Keys.Min(k => k.Item2),
+                    cells.Keys.Max(k => k.Item1), cells.Keys.Max(k => k.Item2), RangeKind.Cells);
+            }
+        }
+
+        /// <summary>A1-style addresses: "A1", "A1:C3", whole columns "C:C", whole rows "2:2".</summary>
+        public Range get_Range(string cell1, string cell2 = null)
+        {
+            return Range(Address(cell1), Address(cell2 ?? cell1));
+        }
+
+        public Range Range(Range cell1, Range cell2)
+        {
+            return new Range(this, Math.Min(cell1.Row1, cell2.Row1), Math.Min(cell1.Column1, cell2.Column1),
+                Math.Max(cell1.Row2, cell2.Row2), Math.Max(cell1.Column2, cell2.Column2), RangeKind.Cells);
+        }
+
+        Range Address(string address)
+        {
+            var parts = address.ToUpperInvariant().Replace("$", "").Split(':');
+            int row1, column1, row2, column2;
+            Cell(parts[0], true, out row1, out column1);
+            Cell(parts[parts.Length - 1], false, out row2, out column2);
+            return new Range(this, row1, column1, row2, column2, RangeKind.Cells);
+        }
+
+        static void Cell(string address, bool start, out int row, out int column)
+        {
+            var match = Regex.Match(address, "^([A-Z]*)([0-9]*)$");
+            if (!match.Success || address.Length == 0) throw new ArgumentException("Invalid address: " + address);
+            string letters = match.Groups[1].Value, digits = match.Groups[2].Value;
+            column = letters.Length == 0 ? (start ? 1 : MaxColumns) : letters.Aggregate(0, (n, c) => n * 26 + c - 'A' + 1);
+            row = digits.Length == 0 ? (start ? 1 : MaxRows) : int.Parse(digits);
+        }
+
+        internal object Get(int row, int column)
+        {
+            object value;
+            cells.TryGetValue((row, column), out value);
+            return value;
+        }
+
+        /// <summary>Numbers are kept as double; null, DBNull and "" empty the cell.</summary>
+        internal void Set(int row, int column, object value)
+        {
+            if (value is int || value is long || value is decimal || value is float || value is short || value is byte)
+                value = Convert.ToDouble(value);
+            else if (value != null && !(value is double || value is string || value is bool || value is DateTime || value is DBNull))
+                value = value.ToString();
+            Put(row, column, value);
+        }
+
+        void Put(int row, int column, object value)
+        {
+            if (value == null || value is DBNull || "".Equals(value)) cells.Remove((row, column));
+            else cells[(row, column)] = value;
+        }
+
+        internal void InsertRows(int row, int count)
+        {
+            cells = cells.ToDictionary(c => c.Key.Item1 >= row ? (c.Key.Item1 + count, c.Key.Item2) : c.Key, c => c.Value);
+        }
+
+        internal double GetColumnWidth(int column)
+        {
+            double width;
+            return columnWidths.TryGetValue(column, out width) ? width : 8.43;
+        }
+
+        internal void SetColumnWidth(int column, double width)
+        {
+            columnWidths[column] = width;
+        }
+
+        internal int LongestText(int row1, int row2, int column)
+        {
+            return cells.Where(c => c.Key.Item2 == column && c.Key.Item1 >= row1 && c.Key.Item1 <= row2)
+                .Select(c => Convert.ToString(c.Value).Length).DefaultIfEmpty(0).Max();
+        }
+
+        internal void Read(ISheet sheet)
+        {
+            Name = sheet.SheetName;
+            foreach (IRow row in sheet)
+                foreach (ICell cell in row)
+                    Put(cell.RowIndex + 1, cell.ColumnIndex + 1,
+                        ValueOf(cell, cell.CellType == CellType.Formula ? cell.CachedFormulaResultType : cell.CellType));
+        }
+
+        static object ValueOf(ICell cell, CellType type)
+        {
+            switch (type)
+            {
+                case CellType.Numeric: return DateUtil.IsCellDateFormatted(cell) ? (object)cell.DateCellValue : cell.NumericCellValue;
+                case CellType.String: return cell.StringCellValue;
+                case CellType.Boolean: return cell.BooleanCellValue;
+                case CellType.Error: return ErrorBase + cell.ErrorCellValue;
+                default: return null;
+            }
+        }
+
+        internal void Write(IWorkbook book)
+        {
+            var sheet = book.CreateSheet(Name);
+            var dateStyle = book.CreateCellStyle();
+            dateStyle.DataFormat = book.CreateDataFormat().GetFormat("yyyy-mm-dd");
+            foreach (var c in cells)
+            {
+                var cell = (sheet.GetRow(c.Key.Item1 - 1) ?? sheet.CreateRow(c.Key.Item1 - 1)).CreateCell(c.Key.Item2 - 1);
+                if (c.Value is double) cell.SetCellValue((double)c.Value);
+                else if (c.Value is bool) cell.SetCellValue((bool)c.Value);
+                else if (c.Value is int) cell.SetCellErrorValue((byte)((int)c.Value - ErrorBase));
+                else if (c.Value is DateTime)
+                {
+                    cell.SetCellValue((DateTime)c.Value);
+                    cell.CellStyle = dateStyle;
+                }
+                else cell.SetCellValue((string)c.Value);
+            }
+        }
+
+        internal IEnumerable<string> CsvLines()
+        {
+            var used = UsedRange;
+            for (int row = used.Row1; row <= used.Row2; row++)
+                yield return string.Join(",", Enumerable.Range(used.Column1, used.Column2 - used.Column1 + 1).Select(column =>
+                {
+                    var text = Convert.ToString(Get(row, column));
+                    return text.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? text : "\"" + text.Replace("\"", "\"\"") + "\"";
+                }));
+        }
+
+        public void Dispose() { }
+    }
+
+    internal enum RangeKind { Cells, Rows, Columns }
+
+    /// <summary>
+    /// A block of cells, 1-based and inclusive. Rows and Columns give the same block counted, indexed and
+    /// enumerated by row or by column.
+    /// </summary>
+    public class Range : IEnumerable, IDisposable
+    {
+        readonly Worksheet sheet;
+        readonly RangeKind kind;
+        internal readonly int Row1, Column1, Row2, Column2;
+
+        internal Range(Worksheet sheet, int row1, int column1, int row2, int column2, RangeKind kind)
+        {
+            this.sheet = sheet;
+            Row1 = row1; Column1 = column1; Row2 = row2; Column2 = column2;
+            this.kind = kind;
+        }
+
+        int RowCount { get { return Row2 - Row1 + 1; } }
+        int ColumnCount { get { return Column2 - Column1 + 1; } }
+
+        public Range Cells { get { return new Range(sheet, Row1, Column1, Row2, Column2, RangeKind.Cells); } }
+        public Range Rows { get { return new Range(sheet, Row1, Column1, Row2, Column2, RangeKind.Rows); } }
+        public Range Columns { get { return new Range(sheet, Row1, Column1, Row2, Column2, RangeKind.Columns); } }
+        public Range EntireRow { get { return new Range(sheet, Row1, 1, Row2, Worksheet.MaxColumns, RangeKind.Cells); } }
+        public Range EntireColumn { get { return new Range(sheet, 1, Column1, Worksheet.MaxRows, Column2, RangeKind.Cells); } }
+
+        public int Count
+        {
+            get { return kind == RangeKind.Rows ? RowCount : kind == RangeKind.Columns ? ColumnCount : RowCount * ColumnCount; }
+        }
+
+        public Range this[int row, int column]
+        {
+            get { return new Range(sheet, Row1 + row - 1, Column1 + column - 1, Row1 + row - 1, Column1 + column - 1, RangeKind.Cells); }
+        }
+
+        /// <summary>The n-th row, column or cell (1-based), or an A1-style address on the sheet.</summary>
+        public Range this[object index]
+        {
+            get
+            {
+                if (index is string) return sheet.get_Range((string)index);
+                int n = Convert.ToInt32(index) - 1;
+                if (kind == RangeKind.Rows) return new Range(sheet, Row1 + n, Column1, Row1 + n, Column2, RangeKind.Cells);
+                if (kind == RangeKind.Columns) return new Range(sheet, Row1, Column1 + n, Row2, Column1 + n, RangeKind.Cells);
+                return this[n / ColumnCount + 1, n % ColumnCount + 1];
+            }
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            for (int i = 1; i <= Count; i++)
+                yield return this[(object)i];
+        }
+
+        /// <summary>One cell: its value, or null when empty. Several: a 1-based object[,].</summary>
+        public object Value
+        {
+            get
+            {
+                if (RowCount == 1 && ColumnCount == 1) return sheet.Get(Row1, Column1);
+                var values = (object[,])Array.CreateInstance(typeof(object), new[] { RowCount, ColumnCount }, new[] { 1, 1 });
+                for (int row = 1; row <= RowCount; row++)
+                    for (int column = 1; column <= ColumnCount; column++)
+                        values[row, column] = sheet.Get(Row1 + row - 1, Column1 + column - 1);
+                return values;
+            }
+            set
+            {
+                for (int row = Row1; row <= Row2; row++)
+                    for (int column = Column1; column <= Column2; column++)
+                        sheet.Set(row, column, value);
+            }
+        }
+
+        /// <summary>Takes a two-dimensional array of any lower bounds; what lies outside the range is left out.</summary>
+        public object Value2
+        {
+            get { return Value; }
+            set
+            {
+                var values = (Array)value;
+                for (int row = 0; row < Math.Min(RowCount, values.GetLength(0)); row++)
+                    for (int column = 0; column < Math.Min(ColumnCount, values.GetLength(1)); column++)
+                        sheet.Set(Row1 + row, Column1 + column,
+                            values.GetValue(values.GetLowerBound(0) + row, values.GetLowerBound(1) + column));
+            }
+        }
+
+        public Font Font { get; } = new Font();
+        public Interior Interior { get; } = new Interior();
+        public object NumberFormat { get; set; }
+        public object HorizontalAlignment { get; set; }
+
+        public object ColumnWidth
+        {
+            get { return sheet.GetColumnWidth(Column1); }
+            set
+            {
+                for (int column = Column1; column <= Column2; column++)
+                    sheet.SetColumnWidth(column, Convert.ToDouble(value));
+            }
+        }
+
+        /// <summary>Each column's width becomes the length of its longest text.</summary>
+        public object AutoFit()
+        {
+            for (int column = Column1; column <= Column2; column++)
+                sheet.SetColumnWidth(column, sheet.LongestText(Row1, Row2, column));
+            return true;
+        }
+
+        /// <summary>Moves the rows from this range's first row down by its row count.</summary>
+        public object Insert()
+        {
+            sheet.InsertRows(Row1, RowCount);
+            return true;
+        }
+
+        public void Dispose() { }
+    }
+
+    public class Font
+    {
+        public object Size { get; set; }
+        public object Bold { get; set; }
+    }
+
+    public class Interior
+    {
+        public object Color { get; set; }
+    }
+}

@@ -9,14 +9,14 @@ namespace Talrafen.Util
 	public static class script
 	{
 		/// <summary>
-		/// Compiles the script in memory against every assembly loaded in this domain; compile
-		/// errors are not checked, so they surface as exceptions here.
+		/// Compiles the script in memory against every assembly loaded from a file in this domain
+		/// (dynamic ones have none); compile errors are not checked, so they surface as exceptions here.
 		/// </summary>
 		public static void run(프로그램환경설정.스크립트 스크립트)
 		{
 			using (var provider = new CSharpCodeProvider())
 			{
-				var refList = AppDomain.CurrentDomain.GetAssemblies().Select(x => x.Location).ToArray();
+				var refList = AppDomain.CurrentDomain.GetAssemblies().Where(x => !x.IsDynamic).Select(x => x.Location).ToArray();
 				var source = 스크립트.코드;
 
 				var param = new CompilerParameters(refList);

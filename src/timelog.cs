@@ -8,13 +8,14 @@ namespace Talrafen.Util
 		public DateTime 최종로깅일시 { get; private set; }
 
 		public timelog()
-		{ }
+		{ 측정시작일시 = 최종로깅일시 = DateTime.Now; }
 
 		/// <summary>
-		/// Does nothing; both timestamps keep their default value.
+		/// Marks the last logging time.
 		/// </summary>
 		public void log()
 		{
+			최종로깅일시 = DateTime.Now;
 		}
 	}
 }

@@ -165,7 +165,7 @@ namespace Talrafen.Util.Tests
 			Assert.Equal(new[] { "a", "a(1)" }, 표.Columns.Cast<DataColumn>().Select(열 => 열.ColumnName));
 			Assert.Equal(new object[] { "1\r\n2", "3" }, 표.Rows[0].ItemArray);
 			Assert.Equal(new object[] { "4", DBNull.Value }, 표.Rows[1].ItemArray);
-			Assert.Equal(0, webtxt.HtmlToTable("<p>표 없음</p>").Columns.Count);
+			Assert.Empty(webtxt.HtmlToTable("<p>표 없음</p>").Columns);
 		}
 
 		[Fact]

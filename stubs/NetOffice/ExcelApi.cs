@@ -355,7 +355,6 @@ namespace NetOffice.ExcelApi
         /// <summary>Takes a two-dimensional array of any lower bounds; what lies outside the range is left out.</summary>
         public object Value2
         {
-            get { return Value; }
             set
             {
                 var values = (Array)value;

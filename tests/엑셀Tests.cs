@@ -29,8 +29,9 @@ namespace Talrafen.Util.Tests
 			표.Columns.Add("이름");
 			표.Columns.Add("수량", typeof(int));
 			표.Columns.Add("메모");
-			표.Rows.Add("사과", 3, "빨간, \"맛있는\"");
-			표.Rows.Add("배", 10, null);
+			표.Columns.Add("주문일", typeof(DateTime));
+			표.Rows.Add("사과", 3, "빨간, \"맛있는\"", new DateTime(2026, 12, 1));
+			표.Rows.Add("배", 10, "경비실\n맡겨주세요", null);
 			return 표;
 		}
 
@@ -82,9 +83,11 @@ namespace Talrafen.Util.Tests
 			Assert.Equal(10, 진행.First());
 			Assert.Equal(100, 진행.Last());
 			Assert.True(끝);
-			Assert.Equal(new[] { "이름", "수량", "메모" }, 열이름(표));
-			Assert.Equal(new object[] { "사과", "3", "빨간, \"맛있는\"" }, 표.Rows[0].ItemArray);
-			Assert.Equal(new object[] { "배", "10" }, 표.Rows[1].ItemArray.Take(2));
+			Assert.Equal(new[] { "이름", "수량", "메모", "주문일" }, 열이름(표));
+			Assert.Equal(new object[] { "사과", "3", "빨간, \"맛있는\"" }, 표.Rows[0].ItemArray.Take(3));
+			Assert.Equal(new DateTime(2026, 12, 1), DateTime.Parse((string)표.Rows[0][3]));
+			// CsvFileReader joins the lines of a quoted field with \r\n; .xlsx keeps \n.
+			Assert.Equal(new[] { "배", "10", "경비실\n맡겨주세요" }, 표.Rows[1].ItemArray.Take(3).Select(값 => ((string)값).Replace("\r\n", "\n")));
 			Assert.Equal(2, 표.Rows.Count);
 		}
 
@@ -154,7 +157,7 @@ namespace Talrafen.Util.Tests
 				엑셀.open(스트림, "주문", 1);
 			var 표 = 엑셀.ToDataTable();
 
-			Assert.Equal(new[] { "이름", "수량", "이름(1)" }, 열이름(표));
+			Assert.Equal(new[] { "이름", "수량", "이름(1)", "주문일" }, 열이름(표));
 			Assert.Equal("사과", 표.Rows[0][0]);
 		}
 

@@ -29,9 +29,9 @@ namespace Talrafen.Util.Excel
             foreach (string value in row)
             {
                 if (!firstColumn) builder.Append(Separator);
-                // Only fields containing a quote or the separator are quoted, with inner quotes
+                // Only fields containing a quote, the separator or a line break are quoted, with inner quotes
                 // doubled: say "hi" is written as "say ""hi""".
-                if (value.IndexOfAny(new char[] { '"', Separator }) != -1) builder.AppendFormat("\"{0}\"", value.Replace("\"", "\"\""));
+                if (value.IndexOfAny(new char[] { '"', Separator, '\r', '\n' }) != -1) builder.AppendFormat("\"{0}\"", value.Replace("\"", "\"\""));
                 else builder.Append(value);
                 firstColumn = false;
             }

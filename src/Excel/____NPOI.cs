@@ -600,6 +600,7 @@ namespace Talrafen.Util.Excel
                     for (int j = 0; j < model.Columns.Count; j++)
                     {
                         ICell cell = row.CreateCell(j);
+                        cell.CellStyle = this.ws.GetColumnStyle(j);
 
                         object value = model.Rows[i][j];
                         // Null values and images leave the cell created but empty.

@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml.Linq;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using Talrafen.Contracts.Excel;
@@ -67,6 +68,8 @@ namespace Talrafen.Util.Tests
 		[InlineData(엑셀엔진.내장엑셀, ".html")]
 		[InlineData(엑셀엔진.MicrosoftExcel, ".xlsx")]
 		[InlineData(엑셀엔진.MicrosoftExcel, ".xls")]
+		[InlineData(엑셀엔진.MicrosoftExcel, ".csv")]
+		[InlineData(엑셀엔진.MicrosoftExcel, ".html")]
 		public void saveDataTable_저장한_표를_open으로_다시_읽는다(엑셀엔진 엔진, string 확장자)
 		{
 			var 엑셀 = new 엑셀객체생성기().createExcel(엔진);
@@ -89,6 +92,24 @@ namespace Talrafen.Util.Tests
 			// CsvFileReader joins the lines of a quoted field with \r\n; .xlsx keeps \n.
 			Assert.Equal(new[] { "배", "10", "경비실\n맡겨주세요" }, 표.Rows[1].ItemArray.Take(3).Select(값 => ((string)값).Replace("\r\n", "\n")));
 			Assert.Equal(2, 표.Rows.Count);
+		}
+
+		[Fact]
+		public void MicrosoftExcel_XML_스프레드시트로_저장한다()
+		{
+			var 엑셀 = new 엑셀객체생성기().createExcel(엑셀엔진.MicrosoftExcel);
+			string 경로 = 임시파일(".xml");
+
+			엑셀.saveDataTable(주문표(), 경로, true);
+
+			XNamespace ss = "urn:schemas-microsoft-com:office:spreadsheet";
+			var 시트 = XDocument.Load(경로).Root.Element(ss + "Worksheet");
+			var 행 = 시트.Element(ss + "Table").Elements(ss + "Row").ToList();
+			var 수량 = 행[1].Elements(ss + "Cell").ElementAt(1).Element(ss + "Data");
+			Assert.Equal("주문", (string)시트.Attribute(ss + "Name"));
+			Assert.Equal(3, 행.Count);
+			Assert.Equal("Number", (string)수량.Attribute(ss + "Type"));
+			Assert.Equal("3", 수량.Value);
 		}
 
 		[Theory]

@@ -1,8 +1,10 @@
 // Stand-in for NetOffice's ExcelApi (NetOffice.ExcelApi, NetOffice.ExcelApi.Enums) and for Microsoft Excel
 // behind it: no package registry here serves NetOffice, and these machines cannot run Excel. It holds only
 // the members that src/Excel/MicrosoftExcel.cs calls, written from those calls. Cells are held in memory, a
-// grid a sheet; workbooks are read and written through NPOI. On Windows with Excel, the library references
-// NetOffice's Excel package instead of this project.
+// grid a sheet. Workbooks (.xls, .xlsx) are read and written through NPOI; other files are read as text, an
+// HTML page's first table (HtmlAgilityPack) or comma-separated values (TextFieldParser). Saving also writes
+// CSV, HTML (NPOI's ExcelToHtmlConverter) and XML Spreadsheet 2003. On Windows with Excel, the library
+// references NetOffice's Excel package instead of this project.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +12,12 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Xml;
+using HtmlAgilityPack;
+using Microsoft.VisualBasic.FileIO;
 using NetOffice.ExcelApi.Enums;
+using NPOI.POIFS.FileSystem;
+using NPOI.SS.Converter;
 using NPOI.SS.UserModel;
 using NPOI.HSSF.UserModel;
 using NPOI.XSSF.UserModel;
@@ -37,11 +44,37 @@ namespace NetOffice.ExcelApi
 
     public class Workbooks
     {
-        /// <summary>Reads .xls or .xlsx, told apart by content.</summary>
+        /// <summary>
+        /// Told apart by content, as Excel does: .xls or .xlsx through NPOI; other files are text, an HTML page
+        /// when it begins with "&lt;", else comma-separated values. Text gives one sheet named after the file.
+        /// </summary>
         public Workbook Open(string fileName, object updateLinks = null, object readOnly = null)
         {
             using (var stream = File.OpenRead(fileName))
-                return new Workbook(fileName, WorkbookFactory.Create(stream));
+            {
+                // NPOI's header checks read from the stream without rewinding it.
+                bool ole2 = POIFSFileSystem.HasPOIFSHeader(stream);
+                stream.Position = 0;
+                bool ooxml = NPOI.POIXMLDocument.HasOOXMLHeader(stream);
+                stream.Position = 0;
+                if (ole2 || ooxml) return new Workbook(fileName, WorkbookFactory.Create(stream));
+            }
+            var workbook = new Workbook(fileName, null);
+            var sheet = (Worksheet)workbook.Worksheets.Add();
+            sheet.Name = Path.GetFileNameWithoutExtension(fileName);
+            if (BeginsWithTag(fileName)) sheet.ReadHtml(fileName);
+            else sheet.ReadCsv(fileName);
+            return workbook;
+        }
+
+        static bool BeginsWithTag(string fileName)
+        {
+            using (var reader = new StreamReader(fileName, Encoding.Default, true))
+            {
+                int c;
+                while ((c = reader.Read()) >= 0 && char.IsWhiteSpace((char)c)) { }
+                return c == '<';
+            }
         }
 
         public Workbook Add()
@@ -87,6 +120,22 @@ namespace NetOffice.ExcelApi
                 File.WriteAllLines(fileName, Worksheets.List[0].CsvLines(), Encoding.Default);
                 return;
             }
+            if (fileFormat == XlFileFormat.xlXMLSpreadsheet)
+            {
+                WriteXmlSpreadsheet(fileName);
+                return;
+            }
+            if (fileFormat == XlFileFormat.xlHtml)
+            {
+                var copy = new HSSFWorkbook();
+                foreach (var sheet in Worksheets.List)
+                    sheet.Write(copy);
+                var converter = new ExcelToHtmlConverter { OutputRowNumbers = false, OutputColumnHeaders = false };
+                converter.ProcessWorkbook(copy);
+                using (var stream = File.Create(fileName))
+                    converter.Document.Save(stream);
+                return;
+            }
             IWorkbook book;
             if (fileFormat == XlFileFormat.xlOpenXMLWorkbook) book = new XSSFWorkbook();
             else if (fileFormat == XlFileFormat.xlWorkbookNormal) book = new HSSFWorkbook();
@@ -95,6 +144,28 @@ namespace NetOffice.ExcelApi
                 sheet.Write(book);
             using (var stream = File.Create(fileName))
                 book.Write(stream);
+        }
+
+        /// <summary>XML Spreadsheet 2003: Workbook / Worksheet / Table / Row / Cell / Data.</summary>
+        void WriteXmlSpreadsheet(string fileName)
+        {
+            using (var writer = XmlWriter.Create(fileName, new XmlWriterSettings { Indent = true }))
+            {
+                writer.WriteProcessingInstruction("mso-application", "progid=\"Excel.Sheet\"");
+                writer.WriteStartElement("Workbook", Worksheet.SpreadsheetNamespace);
+                writer.WriteAttributeString("xmlns", "ss", null, Worksheet.SpreadsheetNamespace);
+                writer.WriteStartElement("Styles");
+                writer.WriteStartElement("Style");
+                writer.WriteAttributeString("ss", "ID", Worksheet.SpreadsheetNamespace, "date");
+                writer.WriteStartElement("NumberFormat");
+                writer.WriteAttributeString("ss", "Format", Worksheet.SpreadsheetNamespace, "yyyy\\-mm\\-dd");
+                writer.WriteEndElement();
+                writer.WriteEndElement();
+                writer.WriteEndElement();
+                foreach (var sheet in Worksheets.List)
+                    sheet.WriteXml(writer);
+                writer.WriteEndElement();
+            }
         }
 
         public void Close(object saveChanges = null) { }
@@ -258,6 +329,77 @@ namespace NetOffice.ExcelApi
                     cell.CellStyle = dateStyle;
                 }
                 else cell.SetCellValue((string)c.Value);
+            }
+        }
+
+        internal const string SpreadsheetNamespace = "urn:schemas-microsoft-com:office:spreadsheet";
+
+        /// <summary>Rows and cells carry their ss:Index, so gaps stay where they are.</summary>
+        internal void WriteXml(XmlWriter writer)
+        {
+            writer.WriteStartElement("Worksheet");
+            writer.WriteAttributeString("ss", "Name", SpreadsheetNamespace, Name);
+            writer.WriteStartElement("Table");
+            foreach (var row in cells.GroupBy(c => c.Key.Item1).OrderBy(r => r.Key))
+            {
+                writer.WriteStartElement("Row");
+                writer.WriteAttributeString("ss", "Index", SpreadsheetNamespace, row.Key.ToString());
+                foreach (var c in row.OrderBy(c => c.Key.Item2))
+                {
+                    writer.WriteStartElement("Cell");
+                    writer.WriteAttributeString("ss", "Index", SpreadsheetNamespace, c.Key.Item2.ToString());
+                    if (c.Value is DateTime) writer.WriteAttributeString("ss", "StyleID", SpreadsheetNamespace, "date");
+                    writer.WriteStartElement("Data");
+                    writer.WriteAttributeString("ss", "Type", SpreadsheetNamespace,
+                        c.Value is double ? "Number" : c.Value is DateTime ? "DateTime" : c.Value is bool ? "Boolean" : "String");
+                    if (c.Value is double) writer.WriteValue((double)c.Value);
+                    else if (c.Value is DateTime) writer.WriteString(((DateTime)c.Value).ToString("yyyy-MM-dd'T'HH:mm:ss.fff"));
+                    else if (c.Value is bool) writer.WriteString((bool)c.Value ? "1" : "0");
+                    else writer.WriteString(Convert.ToString(c.Value));
+                    writer.WriteEndElement();
+                    writer.WriteEndElement();
+                }
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+            writer.WriteEndElement();
+        }
+
+        /// <summary>The first table's rows (tr) and cells (th, td) as text; &lt;br&gt; is a line break.</summary>
+        internal void ReadHtml(string fileName)
+        {
+            // Read in the default encoding, then again in the one the page declares (meta charset) if it differs.
+            var page = new HtmlDocument();
+            page.Load(fileName, Encoding.Default, true);
+            if (page.DeclaredEncoding != null && page.DeclaredEncoding.CodePage != page.StreamEncoding.CodePage)
+                page.Load(fileName, page.DeclaredEncoding);
+            var table = page.DocumentNode.Descendants("table").FirstOrDefault();
+            if (table == null) return;
+            int row = 0;
+            foreach (var tr in table.Descendants("tr").Where(tr => tr.Ancestors("table").First() == table))
+            {
+                row++;
+                int column = 0;
+                foreach (var cell in tr.ChildNodes.Where(n => n.Name == "td" || n.Name == "th"))
+                    Put(row, ++column, string.Concat(cell.Descendants().Select(n => n.Name == "br" ? "\n"
+                        : n.NodeType == HtmlNodeType.Text ? HtmlEntity.DeEntitize(n.InnerText) : "")).Trim());
+            }
+        }
+
+        /// <summary>Quoted fields may hold commas, doubled quotes and line breaks; numbers stay text.</summary>
+        internal void ReadCsv(string fileName)
+        {
+            using (var parser = new TextFieldParser(fileName, Encoding.Default, true))
+            {
+                parser.SetDelimiters(",");
+                parser.HasFieldsEnclosedInQuotes = true;
+                parser.TrimWhiteSpace = false;
+                for (int row = 1; !parser.EndOfData; row++)
+                {
+                    var fields = parser.ReadFields();
+                    for (int column = 1; column <= fields.Length; column++)
+                        Put(row, column, fields[column - 1]);
+                }
             }
         }
 

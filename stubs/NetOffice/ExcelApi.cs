@@ -125,25 +125,24 @@ namespace NetOffice.ExcelApi
                 WriteXmlSpreadsheet(fileName);
                 return;
             }
-            if (fileFormat == XlFileFormat.xlHtml)
-            {
-                var copy = new HSSFWorkbook();
-                foreach (var sheet in Worksheets.List)
-                    sheet.Write(copy);
-                var converter = new ExcelToHtmlConverter { OutputRowNumbers = false, OutputColumnHeaders = false };
-                converter.ProcessWorkbook(copy);
-                using (var stream = File.Create(fileName))
-                    converter.Document.Save(stream);
-                return;
-            }
+            // HTML is made from an .xls copy of the workbook by NPOI's converter.
             IWorkbook book;
             if (fileFormat == XlFileFormat.xlOpenXMLWorkbook) book = new XSSFWorkbook();
-            else if (fileFormat == XlFileFormat.xlWorkbookNormal) book = new HSSFWorkbook();
+            else if (fileFormat == XlFileFormat.xlWorkbookNormal || fileFormat == XlFileFormat.xlHtml) book = new HSSFWorkbook();
             else throw new NotSupportedException(fileFormat + " is not supported by this stand-in for Excel.");
             foreach (var sheet in Worksheets.List)
                 sheet.Write(book);
             using (var stream = File.Create(fileName))
-                book.Write(stream);
+            {
+                if (fileFormat != XlFileFormat.xlHtml)
+                {
+                    book.Write(stream);
+                    return;
+                }
+                var converter = new ExcelToHtmlConverter { OutputRowNumbers = false, OutputColumnHeaders = false };
+                converter.ProcessWorkbook((HSSFWorkbook)book);
+                converter.Document.Save(stream);
+            }
         }
 
         /// <summary>XML Spreadsheet 2003: Workbook / Worksheet / Table / Row / Cell / Data.</summary>

@@ -185,20 +185,41 @@ namespace Talrafen.Util.Tests
 		[Theory]
 		[InlineData(엑셀엔진.내장엑셀)]
 		[InlineData(엑셀엔진.MicrosoftExcel)]
-		public void open_오류_셀은_NA로_읽는다(엑셀엔진 엔진)
+		public void open_오류_셀은_NA로_논리와_수식_결과는_값으로_읽는다(엑셀엔진 엔진)
 		{
 			string 경로 = 임시파일(".xlsx");
 			var 통합문서 = new XSSFWorkbook();
 			var 행 = 통합문서.CreateSheet("Sheet1").CreateRow(0);
 			행.CreateCell(0).SetCellValue("값");
 			행.CreateCell(1).SetCellErrorValue(FormulaError.NA.Code);
+			행.CreateCell(2).SetCellValue(true);
+			행.CreateCell(3).SetCellFormula("SUM(3,1000)");
+			통합문서.GetCreationHelper().CreateFormulaEvaluator().EvaluateAll();
 			using (var 파일 = File.Create(경로))
 				통합문서.Write(파일);
 
 			var 엑셀 = new 엑셀객체생성기().createExcel(엔진);
 			엑셀.open(경로, 1, 1);
 
-			Assert.Equal("#N/A", 엑셀.값배열[1, 2]);
+			Assert.Equal(new object[] { "#N/A", true, 1003d }, new[] { 엑셀.값배열[1, 2], 엑셀.값배열[1, 3], 엑셀.값배열[1, 4] });
+		}
+
+		[Fact]
+		public void MicrosoftExcel_행_없는_표를_저장하고_한_칸_시트를_읽는다()
+		{
+			var 엑셀 = new 엑셀객체생성기().createExcel(엑셀엔진.MicrosoftExcel);
+			var 빈표 = new DataTable("주문");
+			빈표.Columns.Add("이름");
+			string 경로 = 임시파일(".xlsx");
+
+			엑셀.saveDataTable(빈표, 임시파일(".xlsx"), false);
+			엑셀.saveDataTable(빈표, 경로, true);
+			엑셀.open(경로, 1, 1);
+			var 표 = 엑셀.ToDataTable();
+
+			Assert.Equal("이름", 엑셀.값배열[1, 1]);
+			Assert.Equal(new[] { "이름" }, 열이름(표));
+			Assert.Empty(표.Rows);
 		}
 
 		[Theory]
@@ -233,6 +254,12 @@ namespace Talrafen.Util.Tests
 			Assert.Equal(new[] { "이름", "메모", "수량" }, 열이름(표));
 			Assert.Equal(new object[] { "사과", "첫줄\r\n둘째 \"줄\"", "3" }, 표.Rows[0].ItemArray);
 			Assert.Equal(new object[] { "배;큰", "", "10" }, 표.Rows[1].ItemArray);
+
+			// A quote left open at the end of the file keeps the rest of the line.
+			using (var 스트림 = new MemoryStream(Encoding.UTF8.GetBytes("이름,메모\n배,\"경비실에")))
+				엑셀.open(스트림, 1, 1);
+
+			Assert.Equal(new object[] { "배", "경비실에" }, 엑셀.ToDataTable().Rows[0].ItemArray);
 		}
 
 		[Fact]

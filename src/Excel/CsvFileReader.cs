@@ -65,13 +65,14 @@ namespace Talrafen.Util.Excel
                         pos++;
                         // The line ended inside quotes, so the text so far plus "\r\n" is kept and
                         // the record continues on the next physical line, which LineText then
-                        // holds.
+                        // holds. If the stream ends there, the field keeps the rest of the line.
                         if (pos >= row.LineText.Length)
                         {
                             if (pos > row.LineText.Length)
                             {
                                 pos = row.LineText.Length;
                             }
+                            if (EndOfStream) break;
                             value = $"{value}{row.LineText.Substring(start, pos - start)}\r\n";
                             row.LineText = ReadLine();   // 줄바꿈이 있을경우 다음줄 읽음
                             pos = 0;

@@ -291,7 +291,7 @@ namespace Talrafen.Util.Excel
             NetOffice.ExcelApi.Range usedRange = ws.UsedRange;
             // UsedRange.Value gives a 1-based two-dimensional array relative to the used range,
             // not to cell A1.
-            값배열 = (object[,])usedRange.Value;
+            값배열 = 배열로(usedRange.Value);
             // 값중에 에러가 들어 있는 셀은 에러타입의 Value값을 제거한다
             try
             {
@@ -313,6 +313,17 @@ namespace Talrafen.Util.Excel
             rowCount = ws.UsedRange.Cells.Rows.Count;
             colCount = ws.UsedRange.Cells.Columns.Count;
             usedRange.Dispose();
+        }
+
+        /// <summary>
+        /// Range.Value of a single cell is the value itself, not an array; it becomes a 1×1 array.
+        /// </summary>
+        static object[,] 배열로(object 값)
+        {
+            if (값 == null || 값 is object[,]) return (object[,])값;
+            var 배열 = (object[,])Array.CreateInstance(typeof(object), new[] { 1, 1 }, new[] { 1, 1 });
+            배열[1, 1] = 값;
+            return 배열;
         }
 
         /// <summary>
@@ -371,7 +382,7 @@ namespace Talrafen.Util.Excel
             DataTable dt = new DataTable();
 
             NetOffice.ExcelApi.Range usedRange = ws.UsedRange;
-            object[,] data = (object[,])usedRange.Value;
+            object[,] data = 배열로(usedRange.Value);
             int maxRow = ws.UsedRange.Cells.Rows.Count;
             int maxColumn = ws.UsedRange.Cells.Columns.Count;
 
@@ -569,15 +580,15 @@ namespace Talrafen.Util.Excel
                     if (진행상황갱신 != null) 진행상황갱신?.Invoke(80 * i / tables.Length + 80 / tables.Length * 2 / 3, "데이터 처리중..", false);
 
                     Range r1 = ws.Cells[row + 1, 1];
-                    // A table with no columns still gets a one-column range, so both corners are
-                    // valid cells.
-                    Range r2 = ws.Cells[row + saveDt.Rows.Count, saveDt.Columns.Count != 0 ? saveDt.Columns.Count : 1];
+                    // A table with no columns still gets a one-column range, and one with no rows a
+                    // one-row range, so both corners are valid cells.
+                    Range r2 = ws.Cells[row + (saveDt.Rows.Count != 0 ? saveDt.Rows.Count : 1), saveDt.Columns.Count != 0 ? saveDt.Columns.Count : 1];
                     Range wsRange = ws.Range(r1, r2);
 
                     if (진행상황갱신 != null) 진행상황갱신?.Invoke(80 * i / tables.Length + 80 / tables.Length * 3 / 3, "데이터 처리중..", false);
                     // One Value2 assignment writes the whole block instead of one COM call per
-                    // cell.
-                    wsRange.Value2 = dataArr;
+                    // cell. A table with no rows has no block to write.
+                    if (saveDt.Rows.Count > 0) wsRange.Value2 = dataArr;
                 }
 
                 // ws is the last sheet here, so only the last table's columns are auto-fitted and

@@ -315,9 +315,10 @@ namespace Talrafen.Util.Excel
                     switch (loCell.CellType)
                     {
                         case CellType.Formula:
-                            // StringCellValue throws when a formula's cached result is not a
-                            // string, and those cells are stored as "#N/A".
-                            try { this.값배열[i + 1, j + 1] = loCell.StringCellValue; }
+                            // A numeric cached result is read as a number. StringCellValue throws
+                            // when the cached result is neither a number nor a string, and those
+                            // cells are stored as "#N/A".
+                            try { this.값배열[i + 1, j + 1] = loCell.CachedFormulaResultType == CellType.Numeric ? (object)loCell.NumericCellValue : loCell.StringCellValue; }
                             catch { this.값배열[i + 1, j + 1] = "#N/A"; } // 수식 오류
                             break;
                         case CellType.Error:
@@ -328,6 +329,9 @@ namespace Talrafen.Util.Excel
                                 this.값배열[i + 1, j + 1] = loCell.DateCellValue;
                             else
                                 this.값배열[i + 1, j + 1] = loCell.NumericCellValue;
+                            break;
+                        case CellType.Boolean:
+                            this.값배열[i + 1, j + 1] = loCell.BooleanCellValue;
                             break;
                         default:
                             this.값배열[i + 1, j + 1] = loCell.StringCellValue;
@@ -554,9 +558,9 @@ namespace Talrafen.Util.Excel
                     font.Boldweight = 700;
                     style.SetFont(font);
 
-                    // 22 is an indexed palette colour and is applied as the fill background
-                    // colour.
-                    style.FillBackgroundColor = 22; //회색
+                    // 22 is an indexed palette colour, filled solid as the foreground colour.
+                    style.FillForegroundColor = 22; //회색
+                    style.FillPattern = FillPattern.SolidForeground;
 
                     for (int thet = 0; thet < model.Columns.Count; thet++)
                     {

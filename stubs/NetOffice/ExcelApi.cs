@@ -449,9 +449,14 @@ namespace NetOffice.ExcelApi
             get { return kind == RangeKind.Rows ? RowCount : kind == RangeKind.Columns ? ColumnCount : RowCount * ColumnCount; }
         }
 
+        /// <summary>As in Excel, a cell above row 1 or left of column A is an error.</summary>
         public Range this[int row, int column]
         {
-            get { return new Range(sheet, Row1 + row - 1, Column1 + column - 1, Row1 + row - 1, Column1 + column - 1, RangeKind.Cells); }
+            get
+            {
+                if (Row1 + row - 1 < 1 || Column1 + column - 1 < 1) throw new ArgumentException("Invalid cell: " + (Row1 + row - 1) + ", " + (Column1 + column - 1));
+                return new Range(sheet, Row1 + row - 1, Column1 + column - 1, Row1 + row - 1, Column1 + column - 1, RangeKind.Cells);
+            }
         }
 
         /// <summary>The n-th row, column or cell (1-based), or an A1-style address on the sheet.</summary>

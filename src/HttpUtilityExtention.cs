@@ -24,9 +24,8 @@ namespace Talrafen.Util
 			NameValueCollection outputCollection = new NameValueCollection();
 			foreach (PropertyDescriptor propertyDescriptor in TypeDescriptor.GetProperties(dynamicObject))
 			{
-				// A null property value makes ToString throw; empty strings are left out of the
-				// collection.
-				string str1 = propertyDescriptor.GetValue(dynamicObject).ToString();
+				// Null values and empty strings are left out of the collection.
+				string str1 = propertyDescriptor.GetValue(dynamicObject)?.ToString();
 				if (!string.IsNullOrEmpty(str1))
 					outputCollection.Add(propertyDescriptor.Name, str1);
 			}

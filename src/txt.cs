@@ -147,7 +147,8 @@ namespace Talrafen.Util
 			if (!string.IsNullOrWhiteSpace(설정문자열))
 			{
 				char[] 행구분자 = new char[] { '\r', '\n' };
-				// Each non-empty line is split at its first "=" only, so values may contain "=".
+				// Each non-empty line is split at its first "=" only, so values may contain "=". A line
+				// without "=" is skipped, and a repeated name keeps its last value.
 				string[] lines = 설정문자열.Split(행구분자, StringSplitOptions.RemoveEmptyEntries);
 
 				char[] 열구분자 = new char[] { '=' };
@@ -155,7 +156,9 @@ namespace Talrafen.Util
 				설정옵션들 = lines
 						.Where(line => !string.IsNullOrWhiteSpace(line))
 						.Select(line => line.Split(열구분자, 2))
-						.ToDictionary(parts => parts[0], parts => parts[1]);
+						.Where(parts => parts.Length == 2)
+						.GroupBy(parts => parts[0])
+						.ToDictionary(group => group.Key, group => group.Last()[1]);
 			}
 
 			return 설정옵션들;

@@ -83,7 +83,8 @@ namespace Talrafen.Util
 				if (str.EndsWith(".0"))
 					str = str.Remove(str.Length - 2);
 
-				str = str.ExtractDigits();
+				// The digits keep a leading minus sign, so "-5" stays negative.
+				str = (str.TrimStart().StartsWith("-") ? "-" : "") + str.ExtractDigits();
 
 				if (double.TryParse(str, out doubleResult))
 					result = (int)doubleResult;
@@ -106,7 +107,8 @@ namespace Talrafen.Util
 		public static DateTime? tryGetJsonDateTime(JToken jtoken)
 		{
 			DateTime? result = null;
-			if (jtoken != null)
+			// Fewer than ten digits are no Unix time, and give null.
+			if (jtoken != null && jtoken.ToString().ExtractDigits().Length >= 10)
 				result = FromJsonDateTimeString(jtoken.ToString());
 			return result;
 		}
@@ -177,9 +179,10 @@ namespace Talrafen.Util
 
 				// Row 정보 추출
 				// tbody 내부에 있을 수 있기에 먼저 참조하고 없으면 table 바로 아래 참조
-				HtmlNodeCollection rowNodes = mainTableNode.SelectNodes("./tbody/tr");
+				// Rows with neither td nor th cells are skipped.
+				HtmlNodeCollection rowNodes = mainTableNode.SelectNodes("./tbody/tr[td or th]");
 				if (rowNodes == null)
-					rowNodes = mainTableNode.SelectNodes("./tr");
+					rowNodes = mainTableNode.SelectNodes("./tr[td or th]");
 
 				if (rowNodes != null)
 				{
@@ -194,8 +197,6 @@ namespace Talrafen.Util
 						// added as data.
 						if (retDt.Columns.Count == 0 && i == 0)
 						{
-							// A row with neither td nor th leaves cellNodes null, which throws
-							// here or in the cell loop.
 							for (int j = 0; j < cellNodes.Count; j++)
 							{
 								string colText = cellNodes[j].InnerText.Trim();
@@ -235,7 +236,7 @@ namespace Talrafen.Util
 
 		public static Encoding GetFileEncoding(string srcFile)
 		{
-			using (FileStream file = new FileStream(srcFile, FileMode.Open))
+			using (FileStream file = new FileStream(srcFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			{
 				return GetFileEncoding(file);
 			}
@@ -257,7 +258,7 @@ namespace Talrafen.Util
 
 			if (bom[0] == 0xef && bom[1] == 0xbb && bom[2] == 0xbf) enc = Encoding.UTF8;
 			else if (bom[0] == 0xff && bom[1] == 0xfe) enc = Encoding.Unicode;
-			else if (bom[0] == 0 && bom[1] == 0 && bom[2] == 0xfe && bom[3] == 0xff) enc = Encoding.UTF32;
+			else if (bom[0] == 0 && bom[1] == 0 && bom[2] == 0xfe && bom[3] == 0xff) enc = new UTF32Encoding(true, true);
 			else if (bom[0] == 0x2b && bom[1] == 0x2f && bom[2] == 0x76) enc = Encoding.UTF7;
 			else if (bom[0] == 0xFE && bom[1] == 0xFF) enc = Encoding.GetEncoding(1201);
 			else if (bom[0] == 0xFF && bom[1] == 0xFE) enc = Encoding.GetEncoding(1200);

@@ -136,6 +136,7 @@ namespace Talrafen.Util.Tests
 
 			Assert.Equal(new Dictionary<string, string> { { "엑셀엔진", "MicrosoftExcel" }, { "연결", "a=b" } }, 설정들);
 			Assert.Empty(txt.parse설정문자열(" "));
+			Assert.Equal(new Dictionary<string, string> { { "엑셀엔진", "내장엑셀" } }, txt.parse설정문자열("# 주석\n엑셀엔진=MicrosoftExcel\n엑셀엔진=내장엑셀"));
 		}
 
 		[Fact]
@@ -147,7 +148,7 @@ namespace Talrafen.Util.Tests
 			Assert.Equal("1600000000", 기준.ToJsonDateTime10());
 			Assert.Equal("1600000000000", 기준.ToJsonDateTime13());
 
-			Assert.Equal(new[] { 12, 1234, 0 }, new[] { webtxt.tryGetInt(JToken.FromObject("12.0")), webtxt.tryGetInt(JToken.FromObject("<b>1,234</b>")), webtxt.tryGetInt(null) });
+			Assert.Equal(new[] { 12, 1234, 0, -5 }, new[] { webtxt.tryGetInt(JToken.FromObject("12.0")), webtxt.tryGetInt(JToken.FromObject("<b>1,234</b>")), webtxt.tryGetInt(null), webtxt.tryGetInt(JToken.FromObject(-5)) });
 			Assert.Equal(new DateTime(2020, 1, 2), webtxt.tryGetDateTime(JToken.FromObject("2020/01/02")));
 			Assert.Null(webtxt.tryGetDateTime(JToken.FromObject("언젠가")));
 			Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 5), webtxt.tryGetDateTime("20200102030405"));
@@ -160,7 +161,7 @@ namespace Talrafen.Util.Tests
 		[Fact]
 		public void webtxt_HtmlToTable_제목과_행을_읽는다()
 		{
-			var 표 = webtxt.HtmlToTable("<table><tr><th>a</th><th>a</th></tr><tr><td>1<br/>2</td><td>3</td><td>넘침</td></tr><tr><td>4</td></tr></table>");
+			var 표 = webtxt.HtmlToTable("<table><tr></tr><tr><th>a</th><th>a</th></tr><tr><td>1<br/>2</td><td>3</td><td>넘침</td></tr><tr></tr><tr><td>4</td></tr></table>");
 
 			Assert.Equal(new[] { "a", "a(1)" }, 표.Columns.Cast<DataColumn>().Select(열 => 열.ColumnName));
 			Assert.Equal(new object[] { "1\r\n2", "3" }, 표.Rows[0].ItemArray);
@@ -174,6 +175,10 @@ namespace Talrafen.Util.Tests
 			Assert.Equal(Encoding.UTF8, webtxt.GetFileEncoding(new MemoryStream(new byte[] { 0xef, 0xbb, 0xbf, 0x41 })));
 			Assert.Equal(Encoding.Unicode, webtxt.GetFileEncoding(new MemoryStream(new byte[] { 0xff, 0xfe, 0x41, 0 })));
 			Assert.Equal(Encoding.Default, webtxt.GetFileEncoding(new MemoryStream(new byte[] { 0x41 })));
+			string 경로 = 임시파일(".csv");
+			File.WriteAllBytes(경로, new byte[] { 0xef, 0xbb, 0xbf, 0x41 });
+			using (File.Open(경로, FileMode.Open, FileAccess.Read, FileShare.Read))
+				Assert.Equal(Encoding.UTF8, webtxt.GetFileEncoding(경로));
 			Assert.Equal(new[] { true, true, false, false, false }, new[] { "{\"a\":1}", " [1] ", "{a:", "a=1", null }.Select(webtxt.IsJson));
 			Assert.Equal("", webtxt.get이미지태그(null));
 			using (var 이미지 = new Bitmap(1, 1))
@@ -208,7 +213,7 @@ namespace Talrafen.Util.Tests
 		[Fact]
 		public void HttpUtilityExtention_값만_인코딩하고_빈_값은_뺀다()
 		{
-			var 모음 = new { 이름 = "한 글", 빈값 = "", 수 = 3 }.ToNameValueCollection();
+			var 모음 = new { 이름 = "한 글", 빈값 = "", 없음 = (string)null, 수 = 3 }.ToNameValueCollection();
 
 			Assert.Equal(new[] { "이름", "수" }, 모음.AllKeys);
 			Assert.Equal("이름=%ed%95%9c+%ea%b8%80&수=3", 모음.ToUrlEncodedString());

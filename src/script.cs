@@ -10,13 +10,13 @@ namespace Talrafen.Util
 	{
 		/// <summary>
 		/// Compiles the script in memory against every assembly loaded from a file in this domain
-		/// (dynamic ones have none); compile errors are not checked, so they surface as exceptions here.
+		/// (dynamic and in-memory ones have none); compile errors are not checked, so they surface as exceptions here.
 		/// </summary>
 		public static void run(프로그램환경설정.스크립트 스크립트)
 		{
 			using (var provider = new CSharpCodeProvider())
 			{
-				var refList = AppDomain.CurrentDomain.GetAssemblies().Where(x => !x.IsDynamic).Select(x => x.Location).ToArray();
+				var refList = AppDomain.CurrentDomain.GetAssemblies().Where(x => !x.IsDynamic && !string.IsNullOrEmpty(x.Location)).Select(x => x.Location).ToArray();
 				var source = 스크립트.코드;
 
 				var param = new CompilerParameters(refList);

@@ -10,9 +10,9 @@ namespace Talrafen.Util.SMIE
 		public ISMIE createSMIE(판매처 판매처)
 		{
 			// Picks the implementation registered for the site code; the instance is initialised
-			// before it is returned.
+			// before it is returned, and a null one is returned as it is.
 			var thing=Dependency.Resolve<ISMIE>(판매처.사이트.코드);
-			thing.init(판매처);
+			thing?.init(판매처);
 			return thing;
 		}
 		public ISMIE createSMIEwith로그인(판매처 판매처)
